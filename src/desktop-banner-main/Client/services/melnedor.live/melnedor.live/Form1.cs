@@ -1,0 +1,334 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Timers;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using Tulpep.NotificationWindow;
+using WebSocketSharp;
+
+namespace melnedor.live
+{
+    public partial class Form1 : Form
+    {
+        private void CheckOrCreateLocalSettings()
+        {
+            if (!File.Exists(appDir + "localsettings.json"))
+            {
+                File.Create(appDir + "localsettings.json").Close();
+            }
+
+            localsettingsPath = Path.Combine(appDir + "localsettings.json");
+            try
+            {
+                var config = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(File.ReadAllText(localsettingsPath)) ?? new Dictionary<string, dynamic>();
+                if (!config.ContainsKey("loggerError"))
+                {
+                    config["loggerError"] = loggerError;
+                    string newJson = JsonConvert.SerializeObject(config, Newtonsoft.Json.Formatting.Indented);
+                    File.WriteAllText(localsettingsPath, newJson);
+                }
+
+                if (!(config["loggerError"] == "false" || config["loggerError"] == "true"))
+                {
+                    config["loggerError"] = "false";
+                    string newJson = JsonConvert.SerializeObject(config, Newtonsoft.Json.Formatting.Indented);
+                    File.WriteAllText(localsettingsPath, newJson);
+                }
+
+                this.loggerError = config["loggerError"];
+                ChangeLoggerFilter();
+            }
+            catch (Exception e)
+            {
+                AddLog("error", "CheckOrCreateLocalSettings", "350, Exception: " + e.Message);
+            }
+        }
+        private void GetApiAndHostFromLocal()
+        {
+            string host = String.Empty;
+            string hash = String.Empty;
+
+            bool isNetworkAvalible = PingNetwork("8.8.8.8");
+            if (!isNetworkAvalible)
+            {
+                System.Threading.Thread.Sleep(3000);
+                GetApiAndHostFromLocal();
+            }
+
+            if (File.Exists(Path.Combine(appDir + "localsettings.json")))
+            {
+                string path = Path.Combine(appDir + "localsettings.json");
+                string dataJson = string.Empty;
+                using (StreamReader reader = new StreamReader(path))
+                {
+                    dataJson = reader.ReadToEnd();
+                }
+
+                try
+                {
+                    Dictionary<string, string> config = JsonConvert.DeserializeObject<Dictionary<string, string>>(dataJson);
+                    if (config.ContainsKey("apiKey"))
+                    {
+                        string apikey = config["apiKey"];
+                        if (!String.IsNullOrWhiteSpace(apikey))
+                        {
+                            var respDict = GetNewHashByApi(apikey);
+                            if (respDict.ContainsKey("host") && respDict.ContainsKey("hash"))
+                            {
+                                host = respDict["host"];
+                                hash = respDict["hash"];
+                            }
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    AddLog("error", "GetApiAndHostFromLocal",  "391, Exception: " + e.Message);                 
+                }
+            }
+
+            if (!String.IsNullOrWhiteSpace(hash) && !String.IsNullOrWhiteSpace(host))
+            {
+                if (hash != userHash || host != wsHost)
+                {
+                    userHash = hash;
+                    wsHost = host;
+
+                    localsettingsPath = Path.Combine(appDir + "localsettings.json");
+                    string dataJson = File.ReadAllText(localsettingsPath);
+                    try
+                    {
+                        Dictionary<string, string> config = JsonConvert.DeserializeObject<Dictionary<string, string>>(dataJson);
+                        config["user_hash"] = userHash;
+                        config["ws_host"] = wsHost;
+                        string newJson = JsonConvert.SerializeObject(config, Newtonsoft.Json.Formatting.Indented);
+                        File.WriteAllText(localsettingsPath, newJson);
+                    }
+                    catch (Exception e)
+                    {
+                        AddLog("error", "GetApiAndHostFromLocal", "414, Exception: " + e.Message);
+                    }
+                }
+            }
+        }
+        private void SaveHostToLocalSettings(string newHost)
+        {
+            if (!(string.IsNullOrWhiteSpace(newHost)) && newHost != wsHost)
+            {
+                wsHost = newHost;
+                localsettingsPath = Path.Combine(appDir + "localsettings.json");
+                string dataJson = File.ReadAllText(localsettingsPath);
+                try
+                {
+                    Dictionary<string, string> config = JsonConvert.DeserializeObject<Dictionary<string, string>>(dataJson);
+                    config["ws_host"] = wsHost;
+                    string newJson = JsonConvert.SerializeObject(config, Newtonsoft.Json.Formatting.Indented);
+                    File.WriteAllText(localsettingsPath, newJson);
+                }
+                catch (Exception e)
+                {
+                    AddLog("error", "SaveHostToLocalSettings", "437, Exception: " + e.Message);
+                }
+            }
+        }
+        private void SaveHashToLocalSettings(string newHash)
+        {
+            if (!(string.IsNullOrWhiteSpace(newHash)) && newHash != userHash)
+            {
+                userHash = newHash;
+                localsettingsPath = Path.Combine(appDir + "localsettings.json");
+                string dataJson = File.ReadAllText(localsettingsPath);
+                try
+                {
+                    Dictionary<string, string> config = JsonConvert.DeserializeObject<Dictionary<string, string>>(dataJson);
+                    config["user_hash"] = userHash;
+                    string newJson = JsonConvert.SerializeObject(config, Newtonsoft.Json.Formatting.Indented);
+                    File.WriteAllText(localsettingsPath, newJson);
+                }
+                catch (Exception e)
+                {
+                    AddLog("error", "SaveHashToLocalSettings", "461, Exception: " + e.Message);
+                }
+            }
+        }
+        private void AddOSVersion()
+        {
+            if (!File.Exists(Path.Combine(appDir + "localsettings.json")))
+            {
+                File.Create(Path.Combine(appDir + "localsettings.json")).Close();
+            }
+
+            localsettingsPath = Path.Combine(appDir + "localsettings.json");
+            try
+            {
+                var config = JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(localsettingsPath)) ?? new Dictionary<string, object>();
+
+                string subKey = "SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion";
+                AddLog("info", "Get os version", "subKey: " + subKey);
+                RegistryKey key = Registry.LocalMachine;
+                AddLog("info", "Get os version", $"key: {key}");
+
+                RegistryKey skey = key.OpenSubKey(subKey);
+                AddLog("info", "Get os version", $"skey: {skey}");
+
+                string name = skey.GetValue("ProductName").ToString();
+                AddLog("info", "Get os version", "name: " + name);
+
+                config["os_version"] = name;
+                string newJson = JsonConvert.SerializeObject(config, Newtonsoft.Json.Formatting.Indented);
+                File.WriteAllText(localsettingsPath, newJson);
+
+                os_version = name;                            
+            }
+            catch (Exception e)
+            {
+                AddLog("error", "AddOSVersion", "451, Exception: " + e.Message + ".");
+            }
+        }
+        private void ChangeLoggerFilter()
+        {
+            MenuItem loggingRec = this.contextMenu1.MenuItems[18];
+            if (this.loggerError == "false")
+            {
+                loggingRec.MenuItems[3].Visible = true;
+                loggingRec.MenuItems[4].Visible = false;
+            }
+            else
+            {
+                this.loggerError = "true";
+                loggingRec.MenuItems[4].Visible = true;
+                loggingRec.MenuItems[3].Visible = false;
+            }
+        }
+        private void UpdateLocalSettingsLoggerError(string res)
+        {
+            try
+            {
+                localsettingsPath = Path.Combine(appDir + "localsettings.json");
+                string dataJson = File.ReadAllText(localsettingsPath);
+                Dictionary<string, string> config = JsonConvert.DeserializeObject<Dictionary<string, string>>(dataJson);
+                config["loggerError"] = res;
+                string newJson = JsonConvert.SerializeObject(config, Newtonsoft.Json.Formatting.Indented);
+                File.WriteAllText(localsettingsPath, newJson);
+                loggerError = config["loggerError"];
+            }
+            catch (Exception e)
+            {
+                AddLog("error", "UpdateLocalSettingsLoggerError", "488, Exception: " + e.Message);
+            }
+        }
+        private void SaveWsHostToLocalSettings(string host)
+        {
+            if (!File.Exists(Path.Combine(appDir + "localsettings.json")))
+            {
+                File.Create(Path.Combine(appDir + "localsettings.json")).Close();
+            }
+
+            localsettingsPath = Path.Combine(appDir + "localsettings.json");
+            try
+            {
+                dynamic config = JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(localsettingsPath)) ?? new Dictionary<string, object>();
+                config["ws_host"] = host;
+                string newJson = JsonConvert.SerializeObject(config, Newtonsoft.Json.Formatting.Indented);
+                File.WriteAllText(localsettingsPath, newJson);
+
+                wsHost = host;
+            }
+            catch (Exception e)
+            {
+                AddLog("error", "SaveWsHostToLocalSettings", "514, Exception: " + e.Message);
+            }
+        }
+        private bool PingNetwork(string hostNameOrAddress)
+        {
+            bool isNetworkAdialable = false;
+
+            using (var ping = new System.Net.NetworkInformation.Ping())
+            {
+                var data = "aaaa";
+                byte[] buffer = Encoding.ASCII.GetBytes(data);
+                int timeout = 3000;
+                try
+                {
+                    System.Net.NetworkInformation.PingReply reply = ping.Send(hostNameOrAddress, timeout, buffer);
+                    isNetworkAdialable = reply?.Status == System.Net.NetworkInformation.IPStatus.Success;
+                    AddLog("info", "PingNetwork", "Network is available.");
+                }
+                catch (Exception e)
+                {
+                    isNetworkAdialable = false;
+                    AddLog("error", "PingNetwork", "538, Network is NOT available. Exception: " + e.Message);
+                }
+            }
+
+            return isNetworkAdialable;
+        }
+        private string CopyLogFileToSend()
+        {
+            string rValue = string.Empty;
+            try
+            {
+                File.Copy(logFile, Path.Combine(appDir + "copyLogFile.log"), true);
+            }
+            catch (Exception e)
+            {
+                AddLog("error", "CopyLogFileToSend", "554, Exception: " + e.Message);
+            }
+
+            // Собираем данные в кодированном base64 виде
+            string serverFile = string.Empty;
+            try
+            {
+                serverFile = Path.Combine(appDir + "copyLogFile.log");
+            }
+            catch (Exception e)
+            {
+                AddLog("error", "CopyLogFileToSend", "565, Exception: " + e.Message);
+            }
+            finally
+            {
+                if (!File.Exists(Path.Combine(appDir + "copyLogFile.log")))
+                {
+                    File.Create(Path.Combine(appDir + "copyLogFile.log")).Close();
+                }
+            }
+
+            if (!string.IsNullOrWhiteSpace(serverFile))
+            {
+                rValue = Convert.ToBase64String(File.ReadAllBytes(serverFile));
+            }
+            return rValue;
+        }
+
+        /// <summary>
+        /// Закрывает соединение по сокету если объект создан и соединение установлено
+        /// </summary>
+        /// <param name="ws">Сокет для закрытия</param>
+        private void CloseSocket(WebSocket ws)
+        {
+            if (ws != null && ws.IsAlive)
+            {
+                ws.Close();
+            }
+        }
+
+        /// <summary>
+        /// Когда сокет закрывается, переконектится о сти
+        /// </summary>
+        private void WsOnOnClose(object sender, CloseEventArgs closeEventArgs)
+        {
+            AddLog("error", "SocketConnection", "641, Socket close WsOnOnClose");
+            AddLog("info", "closeEventArgs.WasClean:", $"{closeEventArgs.WasClean}");
+            AddLog("info", "ws.IsAlive:", $"{Socket.IsAlive}");
+            while (!Socket.IsAlive)
+            {
+                AddLog("info", "SocketConnection", "648, Socket try connect");
+                System.Threading.Thread.Sleep(3000);
+                Socket.Connect();
+            }
+        }
+    }
+}
