@@ -85,6 +85,7 @@ namespace melnedor.live
         string sysLang = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName.ToLower();
         private string wsHost = "wss://streamdesk.example";
         private string shareLink = "";
+        private string pingHost = "8.8.8.8";
 
         /// <summary>
         /// Основной конструктор программы
@@ -118,6 +119,32 @@ namespace melnedor.live
         {            
             try { Directory.CreateDirectory(this.appDir); }
             catch (Exception ex) { System.Windows.Forms.MessageBox.Show(ex.Message); }
+        }
+        // 7.1. Соединение с WS сервером
+        private void SocketConnection()
+        {
+            if (!ReadApiKeyFromLocalSettings() || string.IsNullOrWhiteSpace(apiKey) || string.IsNullOrWhiteSpace(userHash) || string.IsNullOrWhiteSpace(wsHost))
+            {
+                AddLog("info", "SocketConnection", "No api key, hash or ws_host");
+                Form2Handler();
+                return;
+            }
+            if (Socket != null)
+            {
+                Socket.OnClose -= WsOnOnClose;
+            }
+            CloseSocket(Socket);
+            Socket = new WebSocket(wsHost + "/ws/" + userHash + "/");
+            Socket.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;
+            Socket.OnOpen += (sender, e) =>
+            {
+                AddLog("info", "SocketConnection", "Socket open");
+                GetApiLinksForMenu();
+                CheckStreamLinkStatus();
+            };
+            Socket.OnError += (sender, e) => AddLog("error", "SocketConnection", "620, Exception: " + e.Message);
+            Socket.OnClose += WsOnOnClose;
+            Socket.Connect();
         }
         private string HttpGet(string url)
         {

@@ -3,6 +3,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Collections.Generic;
 using System.Net;
 using WebSocketSharp;
 using System.Windows.Forms;
@@ -44,7 +45,7 @@ namespace melnedor.live
                 {
                     try
                     {
-                        System.Windows.Clipboard.SetText(appDir);
+                        System.Windows.Forms.Clipboard.SetText(appDir);
                         break;
                     }
                     catch
@@ -77,7 +78,7 @@ namespace melnedor.live
                     {
                         try
                         {
-                            System.Windows.Clipboard.SetText(apiKey);
+                            System.Windows.Forms.Clipboard.SetText(apiKey);
                             return;
                         }
                         catch
@@ -126,7 +127,7 @@ namespace melnedor.live
 
             if (MessageBox.Show(message, title, buttons, MessageBoxIcon.Information) == DialogResult.OK)
             {
-                Process.Start("https://melnedor.live/");
+                OpenLink("https://melnedor.live/");
             }
         }
         
@@ -170,7 +171,7 @@ namespace melnedor.live
                 if (Uri.TryCreate(linkToDownload, UriKind.Absolute, out Uri downloadUri) &&
                     (downloadUri.Scheme == Uri.UriSchemeHttps || downloadUri.Scheme == Uri.UriSchemeHttp))
                 {
-                    Process.Start(downloadUri.AbsoluteUri);
+                    OpenLink(downloadUri.AbsoluteUri);
                 }
             }
         }
@@ -203,54 +204,121 @@ namespace melnedor.live
             });
         }
         
+        private void GetPublicLink(object sender, EventArgs e)
+        {
+            try
+            {
+                var dictFromJson = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(HttpGet(getPublicLinkUrl));
+                shareLink = dictFromJson["link"];
+                AddLog("info", nameof(GetPublicLink), "Public link: " + shareLink);
+                OpenLink(shareLink);
+                CheckStreamLinkStatus();
+            }
+            catch (Exception ex)
+            {
+                AddLog("error", nameof(GetPublicLink), "1410, Exception: " + ex.Message);
+            }
+        }
+
+        private void RemovePublicLink(object sender, EventArgs e)
+        {
+            try
+            {
+                AddLog("info", nameof(RemovePublicLink), "Response: " + HttpGet(removePublicLinkUrl));
+                shareLink = "";
+                CheckStreamLinkStatus();
+            }
+            catch (Exception ex)
+            {
+                AddLog("error", nameof(RemovePublicLink), "1425, Exception: " + ex.Message);
+            }
+        }
+
+        // открытие ссылки в браузере: Mono не открывает ссылку через Process.Start(url), тогда через xdg-open
+        private void OpenLink(string url)
+        {
+            try
+            {
+                Process.Start(url);
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                Process.Start("xdg-open", "\"" + url + "\"");
+            }
+        }
+
+        private JObject CheckVersion(string json)
+        {
+            return (JObject)JObject.Parse(json)["data"];
+        }
+
+        private void showBalloon(string title, string body)
+        {
+            PopupNotifier popup = new PopupNotifier();
+            popup.TitleText = title;
+            popup.ContentText = body;
+            popup.Popup();
+        }
+
+        private void menuItemExit_Click(object Sender, EventArgs e)
+        {
+            if (Socket != null)
+            {
+                Socket.OnClose -= WsOnOnClose;
+            }
+            CloseSocket(Socket);
+            notifyMainIcon.Visible = false;
+            System.Windows.Forms.Application.Exit();
+        }
+
         private void menuItemHidden0_Click(object Sender, EventArgs e)
         {
-            Process.Start(((MenuItem)Sender).Tag.ToString());
+            OpenLink(((MenuItem)Sender).Tag.ToString());
         }
         
         private void menuItemHidden1_Click(object Sender, EventArgs e)
         {
-            Process.Start(((MenuItem)Sender).Tag.ToString());
+            OpenLink(((MenuItem)Sender).Tag.ToString());
         }
         
         private void menuItemHidden2_Click(object Sender, EventArgs e)
         {
-            Process.Start(((MenuItem)Sender).Tag.ToString());
+            OpenLink(((MenuItem)Sender).Tag.ToString());
         }
         
         private void menuItemHidden3_Click(object Sender, EventArgs e)
         {
-            Process.Start(((MenuItem)Sender).Tag.ToString());
+            OpenLink(((MenuItem)Sender).Tag.ToString());
         }
         
         private void menuItemHidden4_Click(object Sender, EventArgs e)
         {
-            Process.Start(((MenuItem)Sender).Tag.ToString());
+            OpenLink(((MenuItem)Sender).Tag.ToString());
         }
         
         private void menuItemHidden5_Click(object Sender, EventArgs e)
         {
-            Process.Start(((MenuItem)Sender).Tag.ToString());
+            OpenLink(((MenuItem)Sender).Tag.ToString());
         }
         
         private void menuItemHidden6_Click(object Sender, EventArgs e)
         {
-            Process.Start(((MenuItem)Sender).Tag.ToString());
+            OpenLink(((MenuItem)Sender).Tag.ToString());
         }
         
         private void menuItemHidden7_Click(object Sender, EventArgs e)
         {
-            Process.Start(((MenuItem)Sender).Tag.ToString());
+            OpenLink(((MenuItem)Sender).Tag.ToString());
         }
         
         private void menuItemHidden8_Click(object Sender, EventArgs e)
         {
-            Process.Start(((MenuItem)Sender).Tag.ToString());
+            OpenLink(((MenuItem)Sender).Tag.ToString());
         }
         
         private void menuItemHidden9_Click(object Sender, EventArgs e)
         {
-            Process.Start(((MenuItem)Sender).Tag.ToString());
+            OpenLink(((MenuItem)Sender).Tag.ToString());
         }
     }
 }

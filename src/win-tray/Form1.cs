@@ -51,7 +51,7 @@ namespace melnedor.live
                     var buttons = MessageBoxButtons.OKCancel;
                     if (MessageBox.Show(m1, m2, buttons) == DialogResult.OK)
                     {
-                        Process.Start("https://remotedeck.example/ru/profile/devices/");
+                        OpenLink("https://remotedeck.example/ru/profile/devices/");
                     }
                 }
             }
@@ -259,7 +259,7 @@ namespace melnedor.live
                         var buttons = MessageBoxButtons.OKCancel;
                         if (MessageBox.Show(m1, m2, buttons) == DialogResult.OK)
                         {
-                            Process.Start("https://remotedeck.example/ru/profile/devices/");
+                            OpenLink("https://remotedeck.example/ru/profile/devices/");
                         }
                     }
                 }

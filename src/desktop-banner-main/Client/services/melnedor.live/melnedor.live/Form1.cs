@@ -39,6 +39,10 @@ namespace melnedor.live
                 }
 
                 this.loggerError = config["loggerError"];
+                if (config.ContainsKey("ping_host"))
+                {
+                    this.pingHost = config["ping_host"];
+                }
                 ChangeLoggerFilter();
             }
             catch (Exception e)
@@ -51,7 +55,7 @@ namespace melnedor.live
             string host = String.Empty;
             string hash = String.Empty;
 
-            bool isNetworkAvalible = PingNetwork("8.8.8.8");
+            bool isNetworkAvalible = PingNetwork(pingHost);
             if (!isNetworkAvalible)
             {
                 System.Threading.Thread.Sleep(3000);
