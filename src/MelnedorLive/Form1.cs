@@ -86,6 +86,7 @@ namespace melnedor.live
         private string wsHost = "wss://streamdesk.example";
         private string shareLink = "";
         private string pingHost = "8.8.8.8";
+        private System.Timers.Timer screenTimer;
 
         /// <summary>
         /// Основной конструктор программы
@@ -143,7 +144,14 @@ namespace melnedor.live
                 CheckStreamLinkStatus();
             };
             Socket.OnError += (sender, e) => AddLog("error", "SocketConnection", "620, Exception: " + e.Message);
+            Socket.OnMessage += WsOnOnMessage;
             Socket.OnClose += WsOnOnClose;
+            if (screenTimer == null)
+            {
+                screenTimer = new System.Timers.Timer(global_TIME_OUT);
+                screenTimer.Elapsed += SendScreen;
+                screenTimer.Start();
+            }
             Socket.Connect();
         }
         private string HttpGet(string url)

@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Timers;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Newtonsoft.Json;
+using melnedor.live.Properties;
 using Tulpep.NotificationWindow;
 using WebSocketSharp;
 
@@ -316,6 +320,89 @@ namespace melnedor.live
             if (ws != null && ws.IsAlive)
             {
                 ws.Close();
+            }
+        }
+
+        /// <summary>
+        /// Команды сервера по сокету
+        /// </summary>
+        private void WsOnOnMessage(object sender, MessageEventArgs e)
+        {
+            AddLog("info", "SocketConnection", "Message: " + e.Data);
+            try
+            {
+                var message = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(e.Data);
+                string cmd = message.ContainsKey("cmd") ? (string)message["cmd"] : "";
+                switch (cmd)
+                {
+                    case "start_play":
+                        global_sharing = true;
+                        break;
+                    case "stop_play":
+                        global_sharing = false;
+                        break;
+                    case "set_timeout":
+                        global_TIME_OUT = Convert.ToInt32(message["timeout"]);
+                        BlinkingIcon();
+                        screenTimer.Interval = global_TIME_OUT;
+                        break;
+                    case "get_log":
+                        var logResponse = new Dictionary<string, string> { { "client", "windows" }, { "cmd", "log" }, { "log", CopyLogFileToSend() } };
+                        Socket.Send(JsonConvert.SerializeObject(logResponse));
+                        break;
+                    case "new_hash":
+                        System.Threading.Tasks.Task.Run(() => GetNewHashAndReconnectToNewHost(wsHost));
+                        break;
+                    default:
+                        AddLog("info", "SocketConnection", "Unknown command: " + cmd);
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                AddLog("error", "SocketConnection", "612, Exception: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Отправка кадра экрана, если он изменился, и мигание иконки
+        /// </summary>
+        private void SendScreen(object sender, ElapsedEventArgs e)
+        {
+            if (!global_sharing || Socket == null || !Socket.IsAlive)
+            {
+                return;
+            }
+            try
+            {
+                byte[] screen;
+                Rectangle bounds = Screen.PrimaryScreen.Bounds;
+                using (Bitmap bitmap = new Bitmap(bounds.Width, bounds.Height))
+                using (MemoryStream stream = new MemoryStream())
+                {
+                    using (Graphics graphics = Graphics.FromImage(bitmap))
+                    {
+                        graphics.CopyFromScreen(bounds.Location, Point.Empty, bounds.Size);
+                    }
+                    ImageCodecInfo jpeg = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
+                    EncoderParameters parameters = new EncoderParameters(1);
+                    parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)global_quality);
+                    bitmap.Save(stream, jpeg, parameters);
+                    screen = stream.ToArray();
+                }
+                if (!screen.SequenceEqual(last_screen))
+                {
+                    Socket.Send(screen);
+                    last_screen = screen;
+                    LastSendDateTime = DateTime.Now;
+                }
+                BeginInvoke((Action)(() => notifyMainIcon.Icon = Resources.sq_live));
+                System.Threading.Thread.Sleep(dotDelay);
+                BeginInvoke((Action)(() => notifyMainIcon.Icon = Resources.sq));
+            }
+            catch (Exception ex)
+            {
+                AddLog("error", "SendScreen", "629, Exception: " + ex.Message);
             }
         }
 
