@@ -191,8 +191,15 @@ namespace melnedor.live.Tests
             App app = Main();
             App.Command(Hash, "{\"cmd\":\"set_timeout\",\"timeout\":1000}");
             App.Wait(() => app.Get<int>("global_TIME_OUT") == 1000, "set_timeout");
-            int frames = (int)App.State(Hash)["frames"];
-            App.Wait(() => (int)App.State(Hash)["frames"] >= frames + 2, "frames");
+            int frames = (int)App.State(Hash)["frames"], change = 0;
+            // кадр уходит, только когда экран изменился: меняем текст кнопки окна
+            Func<int, bool> framesAfter = n =>
+            {
+                app.Ui(() => app.Get<Button>("button1").Text = "Start " + change++);
+                Thread.Sleep(300);
+                return (int)App.State(Hash)["frames"] > n;
+            };
+            App.Wait(() => framesAfter(frames + 1), "frames");
             string link = new WebClient { Headers = { ["api_token"] = "demo-token-1" } }.DownloadString(App.Server + "/api/generate-stream-link/").Split('"')[3];
             var jpeg = new WebClient().DownloadData(link);
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpeg.Take(2).ToArray());
@@ -201,10 +208,9 @@ namespace melnedor.live.Tests
             App.Wait(() => !app.Get<bool>("global_sharing"), "stop_play");
             Thread.Sleep(1500);
             frames = (int)App.State(Hash)["frames"];
-            Thread.Sleep(2500);
-            Assert.Equal(frames, (int)App.State(Hash)["frames"]);
+            Assert.False(framesAfter(frames) || framesAfter(frames) || framesAfter(frames) || framesAfter(frames));
             App.Command(Hash, "{\"cmd\":\"start_play\"}");
-            App.Wait(() => (int)App.State(Hash)["frames"] > frames, "frames again");
+            App.Wait(() => framesAfter(frames), "frames again");
 
             App.Command(Hash, "{\"cmd\":\"get_log\"}");
             App.Wait(() => ((string)App.State(Hash)["log"]).Contains("Socket open"), "log sent");
