@@ -216,6 +216,8 @@ namespace melnedor.live.Tests
             App.Wait(() => ((string)App.State(Hash)["log"]).Contains("Socket open"), "log sent");
 
             var socket = app.Get<WebSocketSharp.WebSocket>("Socket");
+            socket.Close();
+            App.Wait(() => socket.IsAlive && (bool)App.State(Hash)["connected"], "reconnect after a drop");
             App.Command(Hash, "{\"cmd\":\"new_hash\"}");
             App.Wait(() => app.Get<WebSocketSharp.WebSocket>("Socket") != socket && (bool)App.State(Hash)["connected"], "reconnect");
         }
