@@ -130,10 +130,6 @@ namespace melnedor.live
                 Form2Handler();
                 return;
             }
-            if (Socket != null)
-            {
-                Socket.OnClose -= WsOnOnClose;
-            }
             CloseSocket(Socket);
             Socket = new WebSocket(wsHost + "/ws/" + userHash + "/");
             Socket.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;

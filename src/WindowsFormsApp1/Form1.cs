@@ -262,10 +262,6 @@ namespace melnedor.live
 
         private void menuItemExit_Click(object Sender, EventArgs e)
         {
-            if (Socket != null)
-            {
-                Socket.OnClose -= WsOnOnClose;
-            }
             CloseSocket(Socket);
             notifyMainIcon.Visible = false;
             System.Windows.Forms.Application.Exit();

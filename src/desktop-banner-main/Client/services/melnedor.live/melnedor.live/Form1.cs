@@ -313,10 +313,15 @@ namespace melnedor.live
 
         /// <summary>
         /// Закрывает соединение по сокету если объект создан и соединение установлено
+        /// (намеренно: без переподключения в WsOnOnClose)
         /// </summary>
         /// <param name="ws">Сокет для закрытия</param>
         private void CloseSocket(WebSocket ws)
         {
+            if (ws != null)
+            {
+                ws.OnClose -= WsOnOnClose;
+            }
             if (ws != null && ws.IsAlive)
             {
                 ws.Close();
@@ -369,7 +374,7 @@ namespace melnedor.live
         /// </summary>
         private void SendScreen(object sender, ElapsedEventArgs e)
         {
-            if (!global_sharing || Socket == null || !Socket.IsAlive)
+            if (!global_sharing || !Socket.IsAlive)
             {
                 return;
             }
