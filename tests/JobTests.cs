@@ -163,6 +163,19 @@ namespace melnedor.live.Tests
             app.Click("menuItemVersion");
             App.Answer("CHECK APP VERSION", DialogResult.Yes);
             App.Wait(() => App.Opened().Contains("https://melnedor.live/download/melnedor.live.exe"), "opened download");
+            // сервер недоступен: ошибка пишется в журнал, клиент работает дальше
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+            try
+            {
+                app.Click("menuItemVersion");
+                App.Wait(() => File.ReadAllText(app.AppFile("logger.log")).Contains("menuItemVersion_Click---1149, Exception"), "error logged");
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+            }
+            Assert.True(app.Ui(() => app.Form.Visible && app.Get<NotifyIcon>("notifyMainIcon").Visible));
         }
 
         [Fact]

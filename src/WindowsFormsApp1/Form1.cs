@@ -146,7 +146,16 @@ namespace melnedor.live
                     caption = "Проверка обновления";
                     break;
             }
-            string resultGetLastVersion = new WebClient().DownloadString("https://melnedor.live/api/get-last-version/windows/");
+            string resultGetLastVersion;
+            try
+            {
+                resultGetLastVersion = new WebClient().DownloadString("https://melnedor.live/api/get-last-version/windows/");
+            }
+            catch (Exception ex)
+            {
+                AddLog("error", nameof(menuItemVersion_Click), "1149, Exception: " + ex.Message);
+                return;
+            }
             if (resultGetLastVersion.Contains("data"))
             {
                 JObject res = CheckVersion(resultGetLastVersion);
