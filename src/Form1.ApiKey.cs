@@ -40,16 +40,16 @@ namespace melnedor.live
                 AddLog("info", nameof(GetNewHashAndReconnectToNewHost), "Message from server is not success");
                 if (Message == "RDPClient matching query does not exist.")
                 {
-                    string m1 = Message + Environment.NewLine + "Please go to Settings and enter valid hash from your Account page." + Environment.NewLine + "Press OK to visit REMOTEDECK";
-                    string m2 = "INVALID HASH.";
+                    string text = Message + Environment.NewLine + "Please go to Settings and enter valid hash from your Account page." + Environment.NewLine + "Press OK to visit REMOTEDECK";
+                    string caption = "INVALID HASH.";
                     if (sysLang == "ru")
                     {
                         Message = "Не найдено совпадений с таким значением хэш.";
-                        m1 = Message + "." + Environment.NewLine + "Пожалуйста, зайдите в Settings и введите действительный хэш из вашего Личного кабинета." + Environment.NewLine + "Нажмите OK чтобы посетить REMOTEDECK";
-                        m2 = "НЕ ДЕЙСТВИТЕЛЬНЫЙ ХЭШ.";
+                        text = Message + "." + Environment.NewLine + "Пожалуйста, зайдите в Settings и введите действительный хэш из вашего Личного кабинета." + Environment.NewLine + "Нажмите OK чтобы посетить REMOTEDECK";
+                        caption = "НЕ ДЕЙСТВИТЕЛЬНЫЙ ХЭШ.";
                     }
                     var buttons = MessageBoxButtons.OKCancel;
-                    if (MessageBox.Show(m1, m2, buttons) == DialogResult.OK)
+                    if (MessageBox.Show(text, caption, buttons) == DialogResult.OK)
                     {
                         OpenLink("https://remotedeck.example/ru/profile/devices/");
                     }
@@ -214,8 +214,8 @@ namespace melnedor.live
             using (Form2 form2 = new Form2())
             {
                 form2.ShowDialog();
-                Dictionary<string, string> ip = form2.ReturnValue1;
-                if (ip.Count == 0)
+                Dictionary<string, string> input = form2.ReturnValue1;
+                if (input.Count == 0)
                 {
                     if (string.IsNullOrWhiteSpace(this.apiKey) || string.IsNullOrWhiteSpace(this.wsHost))
                     {
@@ -228,7 +228,7 @@ namespace melnedor.live
                 }
                 string hash = "";
                 string wsHost = "";
-                var newApi = ip["api"];
+                var newApi = input["api"];
                 string Message = "error";
                 AddLog("info", nameof(Form2Handler), "Going to get new hash by api");
 
@@ -248,16 +248,16 @@ namespace melnedor.live
                     AddLog("info", nameof(Form2Handler), "Message from server is not success");
                     if (Message == "RDPClient matching query does not exist.")
                     {
-                        string m1 = Message + Environment.NewLine + "Please go to Settings and enter valid hash from your Account page." + Environment.NewLine + "Press OK to visit REMOTEDECK";
-                        string m2 = "INVALID HASH.";
+                        string text = Message + Environment.NewLine + "Please go to Settings and enter valid hash from your Account page." + Environment.NewLine + "Press OK to visit REMOTEDECK";
+                        string caption = "INVALID HASH.";
                         if (this.sysLang == "ru")
                         {
                             Message = "Не найдено совпадений с таким значением хэш.";
-                            m1 = Message + "." + Environment.NewLine + "Пожалуйста, зайдите в Settings и введите действительный хэш из вашего Личного кабинета." + Environment.NewLine + "Нажмите OK чтобы посетить REMOTEDECK";
-                            m2 = "НЕ ДЕЙСТВИТЕЛЬНЫЙ ХЭШ.";
+                            text = Message + "." + Environment.NewLine + "Пожалуйста, зайдите в Settings и введите действительный хэш из вашего Личного кабинета." + Environment.NewLine + "Нажмите OK чтобы посетить REMOTEDECK";
+                            caption = "НЕ ДЕЙСТВИТЕЛЬНЫЙ ХЭШ.";
                         }
                         var buttons = MessageBoxButtons.OKCancel;
-                        if (MessageBox.Show(m1, m2, buttons) == DialogResult.OK)
+                        if (MessageBox.Show(text, caption, buttons) == DialogResult.OK)
                         {
                             OpenLink("https://remotedeck.example/ru/profile/devices/");
                         }
@@ -343,9 +343,9 @@ namespace melnedor.live
             };
 
             var url = getHashUrl;
-            var formcontetn = new FormUrlEncodedContent(values);
+            var formContent = new FormUrlEncodedContent(values);
 
-            var response = await client.PostAsync(url, formcontetn);
+            var response = await client.PostAsync(url, formContent);
             var responseString = await response.Content.ReadAsStringAsync();
             AddLog("info", nameof(HashResult) + " method", "Response string: " + responseString);
             Dictionary<string, string> jsonvalue = new Dictionary<string, string>();
@@ -366,22 +366,22 @@ namespace melnedor.live
             string whost = "";
             string whash = "";
             AddLog("info", nameof(GetNewHashByApi), "Run Task to get hash from server");
-            Dictionary<string, string> hash = Task.Run(() => HashResult(api)).Result;
+            Dictionary<string, string> hashResult = Task.Run(() => HashResult(api)).Result;
             AddLog("info", nameof(GetNewHashByApi), "Save API KEY in local settings");
             CheckOrCreateApiKeyInLocalSettings(api);            
             try
             {                
-                if (hash.ContainsKey("message"))
+                if (hashResult.ContainsKey("message"))
                 {
-                    err = hash["message"];
+                    err = hashResult["message"];
                 }
-                if (hash.ContainsKey("hash"))
+                if (hashResult.ContainsKey("hash"))
                 {
-                    whash = hash["hash"];
+                    whash = hashResult["hash"];
                 }
-                if (hash.ContainsKey("ws_host"))
+                if (hashResult.ContainsKey("ws_host"))
                 {
-                    whost = hash["ws_host"];
+                    whost = hashResult["ws_host"];
                 }
             }
             catch (Exception)

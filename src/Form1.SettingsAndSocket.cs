@@ -59,8 +59,8 @@ namespace melnedor.live
             string host = String.Empty;
             string hash = String.Empty;
 
-            bool isNetworkAvalible = PingNetwork(pingHost);
-            if (!isNetworkAvalible)
+            bool isNetworkAvailable = PingNetwork(pingHost);
+            if (!isNetworkAvailable)
             {
                 System.Threading.Thread.Sleep(3000);
                 GetApiAndHostFromLocal();
@@ -252,7 +252,7 @@ namespace melnedor.live
         }
         private bool PingNetwork(string hostNameOrAddress)
         {
-            bool isNetworkAdialable = false;
+            bool isNetworkAvailable = false;
 
             using (var ping = new System.Net.NetworkInformation.Ping())
             {
@@ -262,17 +262,17 @@ namespace melnedor.live
                 try
                 {
                     System.Net.NetworkInformation.PingReply reply = ping.Send(hostNameOrAddress, timeout, buffer);
-                    isNetworkAdialable = reply?.Status == System.Net.NetworkInformation.IPStatus.Success;
+                    isNetworkAvailable = reply?.Status == System.Net.NetworkInformation.IPStatus.Success;
                     AddLog("info", "PingNetwork", "Network is available.");
                 }
                 catch (Exception e)
                 {
-                    isNetworkAdialable = false;
+                    isNetworkAvailable = false;
                     AddLog("error", "PingNetwork", "538, Network is NOT available. Exception: " + e.Message);
                 }
             }
 
-            return isNetworkAdialable;
+            return isNetworkAvailable;
         }
         private string CopyLogFileToSend()
         {

@@ -270,14 +270,14 @@ namespace melnedor.live
             }
             return loggerError;
         }
-        private void AddLog(string logLevel, string voidName, string logMessage)
+        private void AddLog(string logLevel, string methodName, string logMessage)
         {
             if (!(LoggerOnlyError() == "true" && logLevel != "error"))//если запись в лог разрешена всегда, или запись ошибок и уровень события = ошибка.
             {
                 LoggerSizeCheck();
                 utcDate = DateTime.UtcNow;
                 string tString = String.Format("{0}, {1:G}", utcDate.ToString(culture), utcDate.Kind);
-                logString = logLevel + "----" + tString + "---" + voidName + "---" + logMessage + ".";
+                logString = logLevel + "----" + tString + "---" + methodName + "---" + logMessage + ".";
                 WriteToLog(logString);
             }
         }
