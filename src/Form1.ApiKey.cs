@@ -342,10 +342,9 @@ namespace melnedor.live
                 { "api_token", api }
             };
 
-            var url = getHashUrl;
             var formContent = new FormUrlEncodedContent(values);
 
-            var response = await client.PostAsync(url, formContent);
+            var response = await client.PostAsync(getHashUrl, formContent);
             var responseString = await response.Content.ReadAsStringAsync();
             AddLog("info", nameof(HashResult) + " method", "Response string: " + responseString);
             Dictionary<string, string> jsonvalue = new Dictionary<string, string>();

@@ -304,8 +304,7 @@ namespace melnedor.live
             if (File.Exists(appDir + "logger.log"))
             {
                 FileInfo tFile = new FileInfo(appDir + "logger.log");
-                if (tFile.Length < 50000000) { }
-                else
+                if (tFile.Length >= 50000000)
                 {
                     for (int i = 0; i < 100; i++)
                     {
