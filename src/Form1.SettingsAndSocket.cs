@@ -198,17 +198,16 @@ namespace melnedor.live
         }
         private void ChangeLoggerFilter()
         {
-            MenuItem loggingRec = this.contextMenu1.MenuItems[18];
             if (this.loggerError == "false")
             {
-                loggingRec.MenuItems[3].Visible = true;
-                loggingRec.MenuItems[4].Visible = false;
+                menuItemLogOnlyError.Visible = true;
+                menuItemLogAll.Visible = false;
             }
             else
             {
                 this.loggerError = "true";
-                loggingRec.MenuItems[4].Visible = true;
-                loggingRec.MenuItems[3].Visible = false;
+                menuItemLogAll.Visible = true;
+                menuItemLogOnlyError.Visible = false;
             }
         }
         private void UpdateLocalSettingsLoggerError(string res)

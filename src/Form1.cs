@@ -161,7 +161,7 @@ namespace melnedor.live
         }
         private void CheckStreamLinkStatus()
         {
-            int addIndex = 13, removeIndex = 14;
+            int addIndex = menuItemGetPublicLink.Index, removeIndex = menuItemRemovePublicLink.Index;
             var parameters = new Dictionary<string, string> { { "api_token", apiKey } };
             string response = string.Empty;
             string asJSON = JsonConvert.SerializeObject(parameters, Newtonsoft.Json.Formatting.None);
@@ -193,8 +193,8 @@ namespace melnedor.live
                 var dictFromJson = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(response);
                 if (dictFromJson["result"])
                 {
-                    addIndex = 14;
-                    removeIndex = 13;
+                    addIndex = menuItemRemovePublicLink.Index;
+                    removeIndex = menuItemGetPublicLink.Index;
                 }
                 System.Windows.Forms.Menu.MenuItemCollection collection = this.contextMenu1.MenuItems;
 
