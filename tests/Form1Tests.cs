@@ -14,15 +14,15 @@ using Xunit.Sdk;
 
 namespace melnedor.live.Tests
 {
-    /// <summary>Тесты идут по номеру задачи: выход (12) закрывает клиент, следующий тест запускает его заново</summary>
-    public class ByName : ITestCaseOrderer
+    /// <summary>Тесты идут в порядке объявления: выход закрывает клиент, следующий тест запускает его заново</summary>
+    public class InDeclarationOrder : ITestCaseOrderer
     {
         public IEnumerable<T> OrderTestCases<T>(IEnumerable<T> testCases) where T : ITestCase =>
-            testCases.OrderBy(t => t.TestMethod.Method.Name);
+            testCases.OrderBy(t => ((IReflectionMethodInfo)t.TestMethod.Method).MethodInfo.MetadataToken);
     }
 
-    [TestCaseOrderer("melnedor.live.Tests.ByName", "melnedor.live.Tests")]
-    public class JobTests
+    [TestCaseOrderer("melnedor.live.Tests.InDeclarationOrder", "melnedor.live.Tests")]
+    public class Form1Tests
     {
         const string Hash = "a1b2c3d4e5";
         static App main;
@@ -39,7 +39,7 @@ namespace melnedor.live.Tests
         }
 
         [Fact]
-        public void Job01_StartMakesFilesFetchesHashAndConnects()
+        public void StartMakesFilesFetchesHashAndConnects()
         {
             App app = Main();
             Assert.True(File.Exists(app.AppFile("logger.log")));
@@ -53,7 +53,7 @@ namespace melnedor.live.Tests
         }
 
         [Fact]
-        public void Job02_NoKeyAsksForItAndUnknownKeyAsksAgain()
+        public void NoKeyAsksForItAndUnknownKeyAsksAgain()
         {
             Main();
             App app = App.Start("{\"ping_host\": \"127.0.0.1\"}", waitForConstructor: false);
@@ -78,7 +78,7 @@ namespace melnedor.live.Tests
         }
 
         [Fact]
-        public void Job03_ApiKeyIsShownAndCopied()
+        public void ApiKeyIsShownAndCopied()
         {
             App app = Main();
             app.Click("menuItemSettings");
@@ -87,7 +87,7 @@ namespace melnedor.live.Tests
         }
 
         [Fact]
-        public void Job04_StartAndStopAreSentToTheServer()
+        public void StartAndStopAreSentToTheServer()
         {
             App app = Main();
             app.Ui(() => app.Get<Button>("button2").PerformClick());
@@ -97,7 +97,7 @@ namespace melnedor.live.Tests
         }
 
         [Fact]
-        public void Job05_AccountLinksFillTheMenuAndOpen()
+        public void AccountLinksFillTheMenuAndOpen()
         {
             App app = Main();
             var items = app.Ui(() => app.Get<ContextMenu>("contextMenu1").MenuItems.Cast<MenuItem>().Take(4).Select(i => i.Visible + " " + i.Text).ToArray());
@@ -107,7 +107,7 @@ namespace melnedor.live.Tests
         }
 
         [Fact]
-        public void Job06_PublicLinkIsMadeOpenedAndRemoved()
+        public void PublicLinkIsMadeOpenedAndRemoved()
         {
             App app = Main();
             string before = (string)App.State(Hash)["link"];
@@ -121,7 +121,7 @@ namespace melnedor.live.Tests
         }
 
         [Fact]
-        public void Job07_LoggingOnlyErrorsOrEverything()
+        public void LoggingOnlyErrorsOrEverything()
         {
             App app = Main();
             app.Click("menuItemLogOnlyError");
@@ -139,7 +139,7 @@ namespace melnedor.live.Tests
         }
 
         [Fact]
-        public void Job08_AppFolderPathIsShownAndCopied()
+        public void AppFolderPathIsShownAndCopied()
         {
             App app = Main();
             app.Click(() => app.Get<ContextMenu>("contextMenu1").MenuItems[18].MenuItems[1]);
@@ -148,7 +148,7 @@ namespace melnedor.live.Tests
         }
 
         [Fact]
-        public void Job09_AboutOffersTheSite()
+        public void AboutOffersTheSite()
         {
             App app = Main();
             app.Click("menuItemAbout");
@@ -157,7 +157,7 @@ namespace melnedor.live.Tests
         }
 
         [Fact]
-        public void Job10_VersionCheckOffersTheDownload()
+        public void VersionCheckOffersTheDownload()
         {
             App app = Main();
             app.Click("menuItemVersion");
@@ -179,7 +179,7 @@ namespace melnedor.live.Tests
         }
 
         [Fact]
-        public void Job11_DoubleClickOnTrayIconRestoresWindow()
+        public void DoubleClickOnTrayIconRestoresWindow()
         {
             App app = Main();
             app.Ui(() => app.Form.WindowState = FormWindowState.Minimized);
@@ -188,7 +188,7 @@ namespace melnedor.live.Tests
         }
 
         [Fact]
-        public void Job12_ExitClosesTheSocketAndTheApp()
+        public void ExitClosesTheSocketAndTheApp()
         {
             App app = Main();
             app.Click("menuItemExit");
@@ -199,7 +199,7 @@ namespace melnedor.live.Tests
         }
 
         [Fact]
-        public void Job13_ServerCommandsFramesAndNewHash()
+        public void ServerCommandsFramesAndNewHash()
         {
             App app = Main();
             App.Command(Hash, "{\"cmd\":\"set_timeout\",\"timeout\":1000}");
@@ -236,7 +236,7 @@ namespace melnedor.live.Tests
         }
 
         [Fact]
-        public void Job14_InstallerRunsBeforeInstall()
+        public void InstallerRunsBeforeInstall()
         {
             var installutil = Process.Start(new ProcessStartInfo("mono", "/usr/lib/mono/4.5/installutil.exe melnedor.live.exe")
             {
